@@ -41,7 +41,6 @@ namespace UnityEngine
             (T)Cloner.Clone(original, parent, true, (position, rotation));
 
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object =>
             Engine.AllObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<T>())
                 .Where(c => c is not Behaviour b || b.enabled).ToArray();
@@ -97,7 +96,7 @@ namespace UnityEngine
                 return transform;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (var needed in new[] { req.m_Type0, req.m_Type1 })
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
@@ -240,10 +239,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0, m_Type1;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type a, Type b, Type c) : this(a, b) { m_Type2 = c; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public int handle => data?.handle ?? 0;
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
-        public GameObject[] GetRootGameObjects() => data?.roots.ToArray() ?? new GameObject[0];
         public bool Equals(Scene other) => data == other.data;
         public override bool Equals(object obj) => obj is Scene other && Equals(other);
         public override int GetHashCode() => handle;
@@ -27,8 +25,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>Registers the code that builds a scene (the host's part: what a scene file would hold).</summary>
         public static void RegisterScene(string name, Action build) => Engine.Builders[name] = build;
 
-        public static int sceneCount => Engine.Scenes.Count;
-        public static Scene GetSceneAt(int index) => new(Engine.Scenes[index]);
         public static Scene GetActiveScene() => new(Engine.ActiveScene);
         public static Scene GetSceneByName(string name) => new(Engine.Scenes.FirstOrDefault(s => s.name == name));
 

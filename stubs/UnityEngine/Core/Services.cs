@@ -16,7 +16,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context = null) => Console.WriteLine($"[error] {message}");
         public static void LogException(Exception exception, Object context = null) => Console.WriteLine($"[exception] {exception}");
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 direction, Color color = default, float duration = 0f) { }
     }
 
     public static class Application
@@ -54,7 +53,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value;
@@ -96,20 +94,12 @@ namespace UnityEngine
             JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings);
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }
 
     public struct Resolution
     {
         public int width, height;
-        public RefreshRate refreshRateRatio;
         public override string ToString() => $"{width} x {height}";
-    }
-
-    public struct RefreshRate
-    {
-        public uint numerator, denominator;
-        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -122,10 +112,9 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode => fullScreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
 
         public static Resolution[] resolutions => Modes.Select(m => new Resolution
-            { width = m.w, height = m.h, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } }).ToArray();
+            { width = m.w, height = m.h }).ToArray();
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
