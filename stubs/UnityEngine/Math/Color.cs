@@ -14,13 +14,9 @@ namespace UnityEngine
         public static Color white => new(1f, 1f, 1f);
         public static Color black => new(0f, 0f, 0f);
         public static Color clear => new(0f, 0f, 0f, 0f);
-        public static Color red => new(1f, 0f, 0f);
-        public static Color green => new(0f, 1f, 0f);
-        public static Color blue => new(0f, 0f, 1f);
         public static Color cyan => new(0f, 1f, 1f);
         public static Color yellow => new(1f, 0.92156863f, 0.015686275f);
         public static Color gray => new(0.5f, 0.5f, 0.5f);
-        public static Color grey => gray;
 
         public static Color Lerp(Color x, Color y, float t)
         {

@@ -76,12 +76,6 @@ namespace UnityEngine
             return r;
         }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float w = 1f / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
-            return MultiplyPoint3x4(p) * w;
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 p) => new(
             m00 * p.x + m01 * p.y + m02 * p.z + m03,
             m10 * p.x + m11 * p.y + m12 * p.z + m13,

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private static System.Random _rng = new();
 
-        public static void InitState(int seed) => _rng = new System.Random(seed);
-
         // Unity's value can also be exactly 1; System.Random never gives 1.
         public static float value => (float)_rng.NextDouble();
 

@@ -28,7 +28,6 @@ namespace UnityEngine
         }
 
         public Color color { get => _colors.TryGetValue(ColorId, out var c) ? c : Color.white; set => _colors[ColorId] = value; }
-        public void SetColor(string name, Color value) => _colors[Shader.PropertyToID(name)] = value;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
@@ -39,7 +38,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, float> _floats = new();
 
-        public bool isEmpty => _floats.Count == 0;
         public void Clear() => _floats.Clear();
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;

@@ -115,7 +115,6 @@ namespace UnityEngine.EventSystems
         [field: NonSerialized] internal bool pointerOverUI { get; set; }
 
         public static EventSystem current => Systems.Count > 0 ? Systems[0] : null;
-        public GameObject currentSelectedGameObject => _selected;
         public void SetSelectedGameObject(GameObject selected) => _selected = selected;
         public bool IsPointerOverGameObject(int pointerId = -1) => pointerOverUI;
 
