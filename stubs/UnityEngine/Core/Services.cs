@@ -36,6 +36,9 @@ namespace UnityEngine
         private static string _loadedFrom;
         private static Dictionary<string, object> _values = new();
 
+        // A fresh start reads the file again: what was never saved is gone.
+        static PlayerPrefs() => Engine.Resetting += () => _loadedFrom = null;
+
         private static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
         private static Dictionary<string, object> Values
@@ -93,7 +96,17 @@ namespace UnityEngine
         public static string ToJson(object obj, bool prettyPrint = false) =>
             JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
 
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings);
+        public static T FromJson<T>(string json)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(json, Settings);
+            }
+            catch (JsonException exception)
+            {
+                throw new ArgumentException("JSON parse error: " + exception.Message, exception);
+            }
+        }
     }
 
     public struct Resolution
