@@ -32,6 +32,8 @@ public class GameRulesTests
             save.Write();
             Assert.Contains("Не удалось загрузить сохранение", run.Do("ui Загрузить", "look"));
         }
+        System.IO.File.WriteAllText(System.IO.Path.Combine(run.DataPath, "campaign.json"), "{ not json");
+        Assert.Contains("Не удалось загрузить сохранение", run.Do("ui Загрузить", "look"));
         run.Do("ui Сохранить", "ui Загрузить", "wait 1");
         Assert.DoesNotContain("Пауза", run.Do("look"));
     }
