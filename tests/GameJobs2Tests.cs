@@ -25,9 +25,6 @@ public class GameJobs2Tests
         return item.GetComponent<Rigidbody>();
     }
 
-    private static Transform Station(string key) => Object.FindObjectsByType<PickupPoint>(FindObjectsSortMode.None)
-        .First(p => p.name.StartsWith(key + " ")).transform;
-
     private static bool Active(Transform parent, string child) => parent.Find(child).gameObject.activeSelf;
 
     private static int Count(string text, string part) => text.Split(part).Length - 1;
@@ -230,7 +227,7 @@ public class GameJobs2Tests
         using var run = new GameRun("Game");
         run.Do("wait 3");
         Assert.Contains("Generate order. 1.12 Горизонт, Оранжерея (PickupPoint) -> 1.3 Горизонт, Склад снабжения (PickupPoint)", run.Do("key g"));
-        Transform from = Station("1.12"), to = Station("1.3");
+        Transform from = GameRun.Station("1.12"), to = GameRun.Station("1.3");
         Assert.True(Active(from, "1.12 Order Marker"));
 
         // The bed under the spawn point, so the packages drop into it.

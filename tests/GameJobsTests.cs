@@ -7,8 +7,7 @@ using Xunit;
 /// <summary>The Game scene's jobs G1–G11, driven with the commands a user types.</summary>
 public class GameJobsTests
 {
-    internal static Vector3 Station(string key) => Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
-        .First(t => t.name.StartsWith(key + " ")).position;
+    internal static Vector3 Station(string key) => GameRun.Station(key).position;
 
     /// <summary>Setup shortcut for a long drive: the rover (and what rides in its bed) jumps to a station.</summary>
     internal static void Place(GameRun run, Vector3 station, bool withCargo = false)

@@ -7,8 +7,7 @@ using Xunit;
 /// <summary>The rules under jobs G13, G18, G20 and G21: distance bands, late pay, the notification queue, radiation bands, animation warnings.</summary>
 public class GameRules2Tests
 {
-    private static PickupPoint Point(string key) => Object.FindObjectsByType<PickupPoint>(FindObjectsSortMode.None)
-        .First(p => p.name.StartsWith(key + " "));
+    private static PickupPoint Point(string key) => GameRun.Station(key).GetComponent<PickupPoint>();
 
     [Fact]
     public void TargetsComeFromTheNearFarOrMiddleBandAndNeverTheStartItself()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -39,6 +40,10 @@ internal sealed class GameRun : IDisposable
     internal string Printed => _output.ToString();
 
     internal T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
+
+    /// <summary>A station (or home) of the Game scene by its key, e.g. "1.3".</summary>
+    internal static Transform Station(string key) => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None)
+        .First(t => t.name.StartsWith(key + " "));
 
     public void Dispose()
     {
