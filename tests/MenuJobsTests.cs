@@ -83,7 +83,8 @@ public class MenuJobsTests
         Assert.Equal(0.25f, ((RectTransform)Named<Toggle>("FullscreenToggle").transform.Find("Thumb")).anchorMin.x);
 
         using var again = new GameRun(Program.MenuScene, run.DataPath);
-        Assert.Contains("== screen 1280x720 windowed", again.Do("ui Настройки", "ui Графика", "look"));
+        Assert.Contains("== screen 1280x720 windowed", again.Do("look"));
+        Assert.Contains("1280 × 720", again.Do("ui Настройки", "ui Графика", "look"));
     }
 
     [Fact]

@@ -117,14 +117,21 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
-    /// <summary>A 1920×1080 screen with a fixed list of modes; SetResolution changes it.</summary>
+    /// <summary>
+    /// A screen with a fixed list of modes; SetResolution changes it. Like a player, it keeps its last size
+    /// and mode (in a file beside PlayerPrefs) and starts with them; 1920×1080 full screen the first time.
+    /// </summary>
     public static class Screen
     {
         private static readonly (int w, int h)[] Modes = { (1280, 720), (1600, 900), (1920, 1080), (2560, 1440) };
 
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        private static string FilePath => Path.Combine(Application.persistentDataPath, "Screen.json");
+
+        public static int width { get; private set; }
+        public static int height { get; private set; }
+        public static bool fullScreen { get; private set; }
+
+        static Screen() => Reset();
 
         public static Resolution[] resolutions => Modes.Select(m => new Resolution
             { width = m.w, height = m.h }).ToArray();
@@ -134,11 +141,17 @@ namespace UnityEngine
             Screen.width = width;
             Screen.height = height;
             fullScreen = fullscreen;
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(new[] { width, height, fullscreen ? 1 : 0 }));
         }
 
         public static void SetResolution(int width, int height, FullScreenMode mode) => SetResolution(width, height, mode != FullScreenMode.Windowed);
 
-        internal static void Reset() => SetResolution(1920, 1080, true);
+        internal static void Reset()
+        {
+            var kept = File.Exists(FilePath) ? JsonConvert.DeserializeObject<int[]>(File.ReadAllText(FilePath)) : new[] { 1920, 1080, 1 };
+            (width, height, fullScreen) = (kept[0], kept[1], kept[2] == 1);
+        }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
