@@ -66,6 +66,7 @@ public class GameJobsTests
         var framed = Camera.main.WorldToScreenPoint(run.Find<RoverInfoPanel>().transform.position);
         Assert.InRange(framed.x / Screen.width, 0.45f, 0.55f);
         Assert.InRange(framed.y / Screen.height, 0.45f, 0.55f);
+        Assert.Contains("ДЕНЬ 1", run.Do("mouse 960 540", "click", "wait 0.6", "look"));
         var closed = run.Do("point Exit", "click", "wait 0.6", "look");
         Assert.Contains("ИнфоПанель", closed);
         Assert.DoesNotContain("ДЕНЬ 1", closed);

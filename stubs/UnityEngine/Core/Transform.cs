@@ -17,10 +17,10 @@ namespace UnityEngine
 
         internal void CopyFrom(Transform other)
         {
-            _localPosition = other._localPosition;
             _localRotation = other._localRotation;
             _localScale = other._localScale;
             _parent = other._parent;
+            localPosition = other._localPosition;
             children.AddRange(other.children);
             foreach (var child in children) child._parent = this;
             if (_parent != null) _parent.children[_parent.children.IndexOf(other)] = this;
@@ -32,14 +32,14 @@ namespace UnityEngine
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
-        public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
+        public virtual Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
 
         public Vector3 position
         {
-            get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
-            set => _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
+            get => _parent == null ? localPosition : _parent.TransformPoint(localPosition);
+            set => localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
@@ -64,8 +64,8 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
 
         public Matrix4x4 localToWorldMatrix =>
-            _parent == null ? Matrix4x4.TRS(_localPosition, _localRotation, _localScale)
-                : _parent.localToWorldMatrix * Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
+            _parent == null ? Matrix4x4.TRS(localPosition, _localRotation, _localScale)
+                : _parent.localToWorldMatrix * Matrix4x4.TRS(localPosition, _localRotation, _localScale);
 
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public void SetLocalPositionAndRotation(Vector3 p, Quaternion r)
         {
-            _localPosition = p;
+            localPosition = p;
             localRotation = r;
         }
 
@@ -158,6 +158,28 @@ namespace UnityEngine
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
         public enum Axis { Horizontal, Vertical }
+
+        /// <summary>
+        /// As in Unity, the anchors, pivot and anchoredPosition place the object in its parent's rect: the
+        /// pivot sits anchoredPosition away from the anchor point (the parent's origin when it has no rect).
+        /// </summary>
+        public override Vector3 localPosition
+        {
+            get
+            {
+                var xy = AnchorPoint + anchoredPosition;
+                return new Vector3(xy.x, xy.y, base.localPosition.z);
+            }
+            set
+            {
+                anchoredPosition = (Vector2)value - AnchorPoint;
+                base.localPosition = new Vector3(0f, 0f, value.z);
+            }
+        }
+
+        private Vector2 AnchorPoint => parent is RectTransform p
+            ? Vector2.Scale(p.rect.size, anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot) - p.pivot)
+            : Vector2.zero;
 
         public Vector2 offsetMin
         {
