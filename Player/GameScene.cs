@@ -37,18 +37,19 @@ internal static class GameScene
         var items = StationsBuilder.Items();
         var points = StationsBuilder.Build(catalog, items, controls, HomeKey);
 
-        var camera = Obj("Main Camera", null, new Vector3(0f, 5f, -18f),
-            typeof(Camera), typeof(AudioListener), typeof(CinemachineCamera), typeof(CinemachineFollow), typeof(CinemachineRotationComposer));
+        var camera = Obj("Main Camera", null, new Vector3(0f, 5f, -18f), typeof(Camera), typeof(AudioListener));
         camera.tag = "MainCamera";
         var rover = RoverBuilder.Build(new Vector3(0f, 0.6f, -3f), controls, camera.transform);
 
-        var vcam = camera.GetComponent<CinemachineCamera>();
+        // The Cinemachine camera rides under the rover, where the hook finds its aim, and drives the Main Camera.
+        var vcam = Obj("Rover Camera", rover.Input.transform, new Vector3(0f, 4.5f, -10f),
+            typeof(CinemachineCamera), typeof(CinemachineFollow), typeof(CinemachineRotationComposer)).GetComponent<CinemachineCamera>();
         // Following a point above the body keeps the camera's collision cast clear of the ground.
         vcam.Follow = vcam.LookAt = rover.CameraTarget;
         vcam.Lens.FieldOfView = 60f;
-        camera.GetComponent<CinemachineFollow>().FollowOffset = new Vector3(0f, 4.5f, -10f);
+        vcam.GetComponent<CinemachineFollow>().FollowOffset = new Vector3(0f, 4.5f, -10f);
         // An extension after the camera's own stages, as the Cinemachine components are ordered on the object.
-        camera.AddComponent<RoverAimController>().Set("_playerInput", rover.Input).Set("_camera", vcam)
+        vcam.gameObject.AddComponent<RoverAimController>().Set("_playerInput", rover.Input).Set("_camera", vcam)
             .Set("_view", camera.transform).Set("_hookVisual", rover.Hook)
             .Set("_cameraObstacles", (LayerMask)~(1 << IgnoreRaycastLayer));
 

@@ -143,10 +143,14 @@ public class GameJobs2Tests
         run.Do("scroll 3", "wait 1");
         Assert.True(Vector3.Distance(view.position, target.position) < far * 0.8f);
 
+        var hook = body.GetComponentsInChildren<Transform>().First(t => t.name == "Hook");
+        var rest = hook.localRotation;
         run.Do("down right", "wait 0.5");
         var before = aim.AimDirection;
+        var turned = hook.rotation;
         run.Do("drag 200 0", "wait 0.1");
         Assert.True(aim.IsAiming);
+        Assert.InRange(Quaternion.Angle(turned, hook.rotation), 25f, 35f);
         Assert.True(run.Find<CinemachineCamera>().Lens.FieldOfView < 40f);
         Assert.InRange(Vector3.Angle(before, aim.AimDirection), 25f, 35f);
         Assert.True(Vector3.Angle(view.forward, aim.AimDirection) < 1f);
@@ -164,6 +168,8 @@ public class GameJobs2Tests
         Assert.False(bed.Contains(second));
         Assert.True(second.useGravity);
         Assert.InRange(second.position.y, 0.3f, 0.45f);
+        run.Do("up right");
+        Assert.Equal(rest, hook.localRotation);
     }
 
     [Fact]
