@@ -35,7 +35,8 @@ internal static class GameScene
         var center = Obj("Gameplay", null, typeof(DataCenter), typeof(DeliveryCenter), typeof(RadiationZone), typeof(Gameplay));
         var home = Home(center.GetComponent<DataCenter>());
         var items = StationsBuilder.Items();
-        var points = StationsBuilder.Build(catalog, items, controls, HomeKey);
+        var hud = Ui.Canvas("HUD", null, RenderMode.ScreenSpaceOverlay, new Vector2(1920f, 1080f));
+        var points = StationsBuilder.Build(catalog, items, controls, HomeKey, hud.transform);
 
         var camera = Obj("Main Camera", null, new Vector3(0f, 5f, -18f), typeof(Camera), typeof(AudioListener));
         camera.tag = "MainCamera";
@@ -54,7 +55,6 @@ internal static class GameScene
             .Set("_cameraObstacles", (LayerMask)~(1 << IgnoreRaycastLayer));
 
         var compass = Compass(camera.transform);
-        var hud = Ui.Canvas("HUD", null, RenderMode.ScreenSpaceOverlay, new Vector2(1920f, 1080f));
         var notifications = Hologram.Notifications(hud.transform);
 
         var heliosCorner = GroundCenter + Vector3.Scale(GroundSize, new Vector3(0.5f, 0f, -0.5f));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using _Project.Scripts.Menu;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using static SceneKit;
@@ -24,9 +25,9 @@ internal static class StationsBuilder
 
     /// <summary>
     /// Builds a station for every address of the catalogue except home's, named "key city, name"
-    /// (Gameplay keys them by the first word).
+    /// (Gameplay keys them by the first word), and on the HUD the pads' prompts, which they turn on.
     /// </summary>
-    internal static List<PickupPoint> Build(CampaignOrders catalog, ScriptableObjItemType items, InputActionAsset controls, string homeKey)
+    internal static List<PickupPoint> Build(CampaignOrders catalog, ScriptableObjItemType items, InputActionAsset controls, string homeKey, Transform hud)
     {
         var orders = catalog.story.Concat(catalog.regular).Concat(catalog.endings.SelectMany(e => e.stages));
         var addresses = orders.SelectMany(o => new[] { o.origin, o.destination })
@@ -34,6 +35,9 @@ internal static class StationsBuilder
             .OrderBy(a => a.cityIndex).ThenBy(a => a.building).ToList();
         var variant = Variant();
         var interact = InputActionReference.Create(controls.FindAction("Rover/Interact", true));
+        // The saved keys, as Gameplay loads them, so the prompts name the key the player set.
+        InputRebindManager.LoadBindings(controls);
+        var prompts = new[] { Prompt("Pickup Prompt", hud, interact, "Забрать груз"), Prompt("Drop Prompt", hud, interact, "Сдать груз") };
         var root = Obj("Stations").transform;
         var points = new List<PickupPoint>();
         foreach (var city in addresses.GroupBy(a => a.cityIndex))
@@ -44,14 +48,14 @@ internal static class StationsBuilder
                 // Evenly round the ring, turned so that no city's first station sits on the road north.
                 float angle = (360f * i / list.Count + 30f) * Mathf.Deg2Rad;
                 var position = Cities[city.Key] + RingRadius * new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
-                points.Add(Station(list[i], position, root, variant, items, interact));
+                points.Add(Station(list[i], position, root, variant, items, interact, prompts));
             }
         }
         return points;
     }
 
     private static PickupPoint Station(CampaignAddress address, Vector3 position, Transform parent,
-        ScriptableObjPickupPoint variant, ScriptableObjItemType items, InputActionReference interact)
+        ScriptableObjPickupPoint variant, ScriptableObjItemType items, InputActionReference interact, GameObject[] prompts)
     {
         string key = address.Key;
         // The collider and renderer come first: PickupPointView looks up In and Out when it is enabled.
@@ -62,9 +66,9 @@ internal static class StationsBuilder
         var spawn = Area($"{key} Out", go.transform, new Vector3(-5f, 0f, 0f), typeof(PickupPointOut));
         var spawnPoint = Obj("Spawn Point", spawn.transform, new Vector3(0f, 1.5f, 0f));
         spawn.GetComponent<PickupPointOut>().Set("_allPrefabs", items).Set("_actionInteract", interact)
-            .Set("_spawnPoint", spawnPoint);
+            .Set("_spawnPoint", spawnPoint).Set("_hudInteract", prompts[0]);
         var drop = Area($"{key} In", go.transform, new Vector3(5f, 0f, 0f), typeof(PickupPointIn));
-        drop.GetComponent<PickupPointIn>().Set("_actionInteract", interact);
+        drop.GetComponent<PickupPointIn>().Set("_actionInteract", interact).Set("_hudInteract", prompts[1]);
 
         var point = go.AddComponent<PickupPoint>().Set("_pickupPointData", variant)
             .Set("_pickupPointOut", spawn.GetComponent<PickupPointOut>()).Set("_pickupPointIn", drop.GetComponent<PickupPointIn>());
@@ -81,6 +85,16 @@ internal static class StationsBuilder
         GameScene.Trigger(area, new Vector3(0f, 1.5f, 0f), new Vector3(6f, 3f, 6f));
         GameScene.Shape(area, new Vector3(0f, 0.05f, 0f), new Vector3(6f, 0.1f, 6f));
         return area;
+    }
+
+    /// <summary>A pad's prompt, shared by the pads of its kind: "[key] action" in the middle of the HUD, hidden until a pad shows it.</summary>
+    private static GameObject Prompt(string name, Transform hud, InputActionReference interact, string action)
+    {
+        var text = Ui.Text(name, hud, $"[{interact.action.GetBindingDisplayString()}] {action}", 32f, TMPro.TextAlignmentOptions.Center);
+        text.rectTransform.sizeDelta = new Vector2(900f, 60f);
+        text.rectTransform.anchoredPosition = new Vector2(0f, -160f);
+        text.gameObject.SetActive(false);
+        return text.gameObject;
     }
 
     internal static GameObject Marker(string name, Transform parent, Vector3 position)

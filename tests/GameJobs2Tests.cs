@@ -238,9 +238,12 @@ public class GameJobs2Tests
 
         // The bed under the spawn point, so the packages drop into it.
         var rover = Place(run, from.Find("1.12 Out").position + new Vector3(0f, 0.3f, 1.2f));
-        run.Do("wait 0.2", "key e", "wait 0.5");
+        Assert.Contains("[E] Забрать груз", run.Do("wait 0.2", "look"));
+        run.Do("key e", "wait 0.5");
         Assert.Single(Object.FindObjectsByType<Item>(FindObjectsSortMode.None));
-        Assert.Contains("Set new delivery order!", run.Do("wait 1.5"));
+        var picked = run.Do("wait 1.5", "look");
+        Assert.Contains("Set new delivery order!", picked);
+        Assert.DoesNotContain("Забрать груз", picked);
         var items = Object.FindObjectsByType<Item>(FindObjectsSortMode.None);
         Assert.Equal(2, items.Length);
         Assert.False(Active(from, "1.12 Order Marker"));
@@ -249,7 +252,8 @@ public class GameJobs2Tests
         var offset = to.Find("1.3 In").position + new Vector3(0f, 0.3f, 0f) - rover.position;
         foreach (var item in items) item.Rigidbody.position += offset;
         Place(run, rover.position + offset);
-        var delivery = run.Do("wait 0.2", "key e", "wait 1");
+        var delivery = run.Do("wait 0.2", "look", "key e", "wait 1");
+        Assert.Contains("[E] Сдать груз", delivery);
         Assert.Contains("Coeff: 1", delivery);
         Assert.Equal(50, run.Find<DataCenter>().Balance);
         Assert.False(Active(to, "1.3 Delivery Marker"));
