@@ -43,7 +43,7 @@ internal static class GameScene
         var rover = RoverBuilder.Build(new Vector3(0f, 0.6f, -3f), controls, camera.transform);
 
         // The Cinemachine camera rides under the rover, where the hook finds its aim, and drives the Main Camera.
-        var vcam = Obj("Rover Camera", rover.Input.transform, new Vector3(0f, 4.5f, -10f),
+        var vcam = Obj("Rover Camera", rover.Input.transform,
             typeof(CinemachineCamera), typeof(CinemachineFollow), typeof(CinemachineRotationComposer)).GetComponent<CinemachineCamera>();
         // Following a point above the body keeps the camera's collision cast clear of the ground.
         vcam.Follow = vcam.LookAt = rover.CameraTarget;
