@@ -145,6 +145,7 @@ public class PickupPointIn : MonoBehaviour
         // The rover timer is read before CloseDeliveryOrder resets it to zero.
         var postDelivery = new PostDeliveryInfo(currentDelivery, correctDeliveredItem, undeliveredItems, roverDeliverySystem.GetTimeDelivery);
 
+        ChangeHudActive(false);
         roverDeliverySystem.CloseDeliveryOrder();
 
         DeliveryComplete?.Invoke(postDelivery);

@@ -255,6 +255,7 @@ public class GameJobs2Tests
         var delivery = run.Do("wait 0.2", "look", "key e", "wait 1");
         Assert.Contains("[E] Сдать груз", delivery);
         Assert.Contains("Coeff: 1", delivery);
+        Assert.DoesNotContain("Сдать груз", run.Do("look"));
         Assert.Equal(50, run.Find<DataCenter>().Balance);
         Assert.False(Active(to, "1.3 Delivery Marker"));
 
