@@ -122,7 +122,7 @@ public class DeliveryCenter : MonoBehaviour
         else if (orderType == OrderType.Medium)
         {
             // Medium ends where the hard band starts: 10 - 3 - 3 + offset gives 4 to 6.
-            index = sortedByDistance.Count - (int)(sortedByDistance.Count * _hardCount) - len + offset;
+            index = sortedByDistance.Count - Mathf.CeilToInt(sortedByDistance.Count * _hardCount) - len + offset;
         }
         else
         {
@@ -255,6 +255,8 @@ public class DeliveryCenter : MonoBehaviour
         if (queue.typeOrder == TypeOrder.Manual && queue.start != queue.end)
         {
             queue.start.GenerateOrder(queue.quest, queue.end);
+            _orderInProgressPickupPoint.Add(queue.start);
+            _freePickupPoint.Remove(queue.start);
         }
         else if (queue.typeOrder == TypeOrder.Home)
         {

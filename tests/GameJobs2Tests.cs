@@ -265,6 +265,11 @@ public class GameJobs2Tests
         Place(run, new Vector3(0f, 0.3f, -3f));
         Assert.Contains("Next day started", run.Do("wait 0.2"));
         Assert.False(Active(home, "Home Marker"));
+
+        // The scripted start is free again once, as each random one is: six orders take all six points.
+        var center = run.Find<DeliveryCenter>();
+        for (int i = 0; i < 6; i++) center.GenerateOrder();
+        Assert.Throws<System.ArgumentOutOfRangeException>(center.GenerateOrder);
     }
 
     [Fact]

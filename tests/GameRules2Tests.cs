@@ -19,7 +19,7 @@ public class GameRules2Tests
 
         // From home the six stations sort 1.3/1.12 (40 m), 2.9, 3.5, 2.4, 3.2; bands of 3, 2 and 2.
         Assert.Equal(new[] { "1.12", "1.3", "2.9" }, Picks(OrderType.Easy, Vector3.zero));
-        Assert.Equal(new[] { "2.4", "3.5" }, Picks(OrderType.Medium, Vector3.zero));
+        Assert.Equal(new[] { "2.9", "3.5" }, Picks(OrderType.Medium, Vector3.zero));
         Assert.Equal(new[] { "2.4", "3.2" }, Picks(OrderType.Hard, Vector3.zero));
         Assert.Equal(new[] { "1.12", "2.9" }, Picks(OrderType.Easy, Point("1.3").transform.position));
     }
