@@ -14,8 +14,8 @@ public class PickupPointView : MonoBehaviour
 
     private void OnEnable()
     {
-        // Subscribed on every enable but removed only on destroy, so toggling the object adds
-        // duplicate handlers.
+        // Subscribed on every enable and removed on every disable, so toggling the object keeps
+        // one set of handlers.
         _pickupPoint = GetComponent<PickupPoint>();
         _pickupPointIn = GetComponentInChildren<PickupPointIn>();
         _pickupPointOut = GetComponentInChildren<PickupPointOut>();
@@ -28,7 +28,7 @@ public class PickupPointView : MonoBehaviour
         _pickupPointOut.OrderPickedUp += OnOrderPickedUp;
     }
 
-    private void OnDestroy()
+    private void OnDisable()
     {
         _pickupPoint.GeneratedOrder -= OnGeneratedOrder;
         _pickupPoint.DeliveryTarget -= OnDeliveryTarget;
