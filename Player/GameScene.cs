@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using _Project.Scripts.Hologram;
-using _Project.Scripts.Hologram._Project.Scripts.Hologram;
 using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 
-namespace _Project.Scripts.Hologram._Project.Scripts.Hologram
+namespace _Project.Scripts.Hologram
 {
     public class NotifTest : MonoBehaviour
     {
