@@ -175,10 +175,10 @@ public sealed class Gameplay : MonoBehaviour
         }
         if (_mode != Mode.Playing) return;
 
-        bool outOfOxygen = _oxygen.IsLow;
+        bool oxygenLow = _oxygen.IsLow;
         // The warning sound plays only on the change into low oxygen, not on every frame.
-        if (outOfOxygen && !_oxygenWasLow && SoundManager.Instance != null) SoundManager.Instance.Play("OutOfO2");
-        _oxygenWasLow = outOfOxygen;
+        if (oxygenLow && !_oxygenWasLow && SoundManager.Instance != null) SoundManager.Instance.Play("OutOfO2");
+        _oxygenWasLow = oxygenLow;
         UpdateDelivery();
     }
 
@@ -332,7 +332,7 @@ public sealed class Gameplay : MonoBehaviour
         }
         else if (_activeOrder != null)
         {
-            bool releaseMode = _activeOrder.IsEndingStage;
+            bool endingStage = _activeOrder.IsEndingStage;
             var realOrigin = Station(_activeOrder.origin);
             var realDestination = Station(_activeOrder.destination);
             // When both stations are within range, only the nearer one counts as the current stop.
@@ -341,13 +341,13 @@ public sealed class Gameplay : MonoBehaviour
             bool atDestination = AtStop(realDestination, realOrigin);
             if (!_day.spawned)
             {
-                heading = !releaseMode ? "Заберите груз" : _activeOrder.stage == 1
+                heading = !endingStage ? "Заберите груз" : _activeOrder.stage == 1
                     ? "Заберите пустую коробку" : "Заберите пополненную коробку";
                 body = _activeOrder.origin.Label;
                 if (atOrigin)
                 {
                     prompt = _overlay.KeyPrompt(_interactKey,
-                        releaseMode ? "Получить коробку · остановите луноход" : "Выдать груз · остановите луноход");
+                        endingStage ? "Получить коробку · остановите луноход" : "Выдать груз · остановите луноход");
                     if (pressed) SpawnCargo();
                 }
             }
@@ -355,13 +355,13 @@ public sealed class Gameplay : MonoBehaviour
             {
                 int delivered = UpdateLoadedCargo();
                 status = $"В кузове {delivered}/{_cargo.Count}";
-                heading = releaseMode ? "Доставьте коробку" : "Груз получен";
+                heading = endingStage ? "Доставьте коробку" : "Груз получен";
                 body = $"Выдвигайтесь к месту доставки.\n{_activeOrder.destination.Label}";
                 bool onTime = true;
-                if (!releaseMode)
+                if (!endingStage)
                 {
                     lightCargo = delivered < _cargo.Count;
-                    // Release orders are reusable station checkpoints, so their route has no limit.
+                    // Ending stages are reusable station checkpoints, so their route has no limit.
                     if (!_day.departed && !atOrigin) _day.departed = true;
                     // Scaled delta time stops the timer while the game is frozen at timeScale 0.
                     if (_day.departed) _day.elapsed += Time.deltaTime;
@@ -374,7 +374,7 @@ public sealed class Gameplay : MonoBehaviour
                 if (atDestination && delivered > 0)
                 {
                     prompt = _overlay.KeyPrompt(_interactKey,
-                        releaseMode ? "Сдать коробку · остановите луноход" : "Сдать груз · остановите луноход");
+                        endingStage ? "Сдать коробку · остановите луноход" : "Сдать груз · остановите луноход");
                     if (pressed) { ResolveOrder(delivered, onTime); return; }
                 }
             }
@@ -462,10 +462,10 @@ public sealed class Gameplay : MonoBehaviour
 
         var nextEnding = order.IsEndingStage ? NextEndingStage(_day) : null;
         // A late delivery loses pay in a straight line from full at the limit to zero at twice the
-        // limit. With a limit of 120 s and 180 s elapsed, speed is 2 - 1.5 = 0.5, so a reward of
+        // limit. With a limit of 120 s and 180 s elapsed, payFactor is 2 - 1.5 = 0.5, so a reward of
         // 100 pays 50.
-        float speed = onTime ? 1f : Mathf.Clamp01(2f - _day.elapsed / ActiveLimit);
-        int pay = complete ? Mathf.FloorToInt(order.reward * speed) : 0;
+        float payFactor = onTime ? 1f : Mathf.Clamp01(2f - _day.elapsed / ActiveLimit);
+        int pay = complete ? Mathf.FloorToInt(order.reward * payFactor) : 0;
         // Passing one ending stage while another is still open is left out of the wallet record;
         // only the last stage counts.
         if (nextEnding == null) _wallet.RecordDelivery(pay, delivered, order.PackageCount - delivered);
@@ -520,11 +520,11 @@ public sealed class Gameplay : MonoBehaviour
             if (line.Length == 0) continue;
             // This reads the " · +N$" suffix added by SetRadio, which is 4 characters before the
             // digits. The first line is split into a radio card and a payment card.
-            int pay = line.LastIndexOf(" · +", System.StringComparison.Ordinal);
-            if (index == 0 && pay >= 0 && line.EndsWith('$') &&
-                int.TryParse(line[(pay + 4)..^1], out int amount))
+            int paymentStart = line.LastIndexOf(" · +", System.StringComparison.Ordinal);
+            if (index == 0 && paymentStart >= 0 && line.EndsWith('$') &&
+                int.TryParse(line[(paymentStart + 4)..^1], out int amount))
             {
-                _notificationHud.Push("Радиосвязь", line[..pay]);
+                _notificationHud.Push("Радиосвязь", line[..paymentStart]);
                 _notificationHud.Push("Оплата", $"+{amount}$");
                 continue;
             }
@@ -587,11 +587,11 @@ public sealed class Gameplay : MonoBehaviour
             bool openJob = job.result == JobResult.Open;
             string status = job.result == JobResult.Delivered ? "Сдан" : job.result == JobResult.Failed ? "Не сдан"
                 : accepted ? "В пути" : null;
-            string title = "Лимит " + Clock(TimeLimit(order));
+            string limitLine = "Лимит " + Clock(TimeLimit(order));
             string category = order.IsStory ? "Сюжет · " + order.line : "Обычный · " + order.line;
             string difficulty = Tier == OrderType.Easy ? "Лёгкий" : Tier == OrderType.Medium ? "Средний" : "Тяжёлый";
             var view = new Order { id = order.id, title = order.title,
-                description = $"{category} · {difficulty}\n{title}\n{order.sender} / {order.recipient}\n\n{order.contents}",
+                description = $"{category} · {difficulty}\n{limitLine}\n{order.sender} / {order.recipient}\n\n{order.contents}",
                 fromCity = order.origin.city,
                 fromHouse = $"{order.origin.building}, {order.origin.name}",
                 toCity = order.destination.city,

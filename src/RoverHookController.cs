@@ -422,10 +422,10 @@ public sealed class RoverHookController : MonoBehaviour
     private void CreateRope()
     {
         if (_ropeMaterial == null) return;
-        var segment = new GameObject("Hook Rope");
-        segment.layer = gameObject.layer;
-        segment.transform.SetParent(transform, false);
-        _rope = segment.AddComponent<LineRenderer>();
+        var ropeObject = new GameObject("Hook Rope");
+        ropeObject.layer = gameObject.layer;
+        ropeObject.transform.SetParent(transform, false);
+        _rope = ropeObject.AddComponent<LineRenderer>();
         _rope.enabled = false;
         _rope.useWorldSpace = true;
         _rope.sharedMaterial = _ropeMaterial;
@@ -443,12 +443,12 @@ public sealed class RoverHookController : MonoBehaviour
 
         Vector3 roverPoint = _roverRopePoint != null ? _roverRopePoint.position : MountPosition;
         Vector3 hookPoint = _hookRopePoint != null ? _hookRopePoint.position : _hook.position;
-        Vector3 length = hookPoint - roverPoint;
+        Vector3 span = hookPoint - roverPoint;
         float progress = Mathf.Clamp01((Time.time - _ropeLaunchTime) / _ropeWobbleDuration);
         // Wobble is scaled up with rope length until 4 units and fades out over
         // _ropeWobbleDuration. When the amplitude reaches zero, a straight two-point line is
         // drawn.
-        float amplitude = _ropeWobbleAmplitude * Mathf.Clamp01(length.magnitude / 4f) *
+        float amplitude = _ropeWobbleAmplitude * Mathf.Clamp01(span.magnitude / 4f) *
             Mathf.SmoothStep(1f, 0f, progress);
         if (amplitude <= 0f)
         {
@@ -460,8 +460,8 @@ public sealed class RoverHookController : MonoBehaviour
 
         // Sway axes come from the view at launch, projected off the rope's own line, so the rope
         // moves sideways to itself and does not swing with later camera turns.
-        Vector3 x = Vector3.ProjectOnPlane(_ropeLaunchView * Vector3.right, length);
-        Vector3 y = Vector3.ProjectOnPlane(_ropeLaunchView * Vector3.up, length);
+        Vector3 x = Vector3.ProjectOnPlane(_ropeLaunchView * Vector3.right, span);
+        Vector3 y = Vector3.ProjectOnPlane(_ropeLaunchView * Vector3.up, span);
         float remaining = 1f - progress;
         _rope.positionCount = RopePointCount;
         _ropePoints[0] = roverPoint;
@@ -477,7 +477,7 @@ public sealed class RoverHookController : MonoBehaviour
             // Zero at both anchors keeps continuity while the aim also swings.
             float envelope = Mathf.Sin(Mathf.PI * t) * Mathf.Lerp(1.4f, 0.4f, t);
             Vector3 sway = x * horizontal + y * (0.55f * vertical);
-            _ropePoints[segment] = roverPoint + length * t + sway * (envelope * amplitude);
+            _ropePoints[segment] = roverPoint + span * t + sway * (envelope * amplitude);
         }
         _ropePoints[RopePointCount - 1] = hookPoint;
         _rope.SetPositions(_ropePoints);

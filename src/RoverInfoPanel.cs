@@ -278,10 +278,10 @@ public sealed class RoverInfoPanel : MonoBehaviour
             return false;
 
         var cameraRay = _camera.ScreenPointToRay(position);
-        var world = _exitCollider.transform.worldToLocalMatrix;
+        var worldToLocal = _exitCollider.transform.worldToLocalMatrix;
         var localRay = new Ray(
-            world.MultiplyPoint3x4(cameraRay.origin),
-            world.MultiplyVector(cameraRay.direction));
+            worldToLocal.MultiplyPoint3x4(cameraRay.origin),
+            worldToLocal.MultiplyVector(cameraRay.direction));
 
         // The ray is moved into the exit collider's local space so its center and size can be
         // tested as an axis-aligned box whatever its rotation or scale.

@@ -102,7 +102,7 @@ namespace _Project.Scripts.Hologram
 
             // Scale is written only while showing or hiding, so a Visible card leaves localScale
             // alone.
-            var expanding = state != State.Visible;
+            var scaling = state != State.Visible;
             var p = 1f;
 
             if (state == State.Showing)
@@ -131,14 +131,14 @@ namespace _Project.Scripts.Hologram
             // early.
             var shown = 1f - Mathf.Pow(1f - p, 3f);
 
-            if (expanding)
+            if (scaling)
             {
                 rect.localScale = new Vector3(1f, Mathf.Lerp(0.02f, 1f, shown), 1f);
             }
 
             // Strobe only during transitions: about a fifth of each fast sine cycle drops alpha to
             // 0.4.
-            var phase = p < 1f && Mathf.Sin(now * 90f) < -0.4f ? 0.4f : 1f;
+            var strobe = p < 1f && Mathf.Sin(now * 90f) < -0.4f ? 0.4f : 1f;
             // With flickerStrength 0.12 the multiplier stays in roughly 0.88..1.
             var flicker = 1f - flickerStrength * Mathf.PerlinNoise(seed, now * flickerSpeed);
 
@@ -162,7 +162,7 @@ namespace _Project.Scripts.Hologram
                 wasGlitching = glitching;
             }
 
-            group.alpha = shown * phase * flicker * (glitching ? 0.75f : 1f);
+            group.alpha = shown * strobe * flicker * (glitching ? 0.75f : 1f);
         }
     }
 }
