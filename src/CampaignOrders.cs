@@ -49,16 +49,16 @@ internal sealed class CampaignOrders
         var storyByLine = story.ToLookup(order => order.line);
         var playedByStage = playedStages.ToLookup(order => order.stage);
 
-        var commonStage = storyByLine["Общий сюжет"];
+        var commonLine = storyByLine["Общий сюжет"];
         // The common line's latest day decides the overall ending; First throws if that line has
         // no orders.
-        var final = commonStage.OrderByDescending(order => order.day).First();
+        var final = commonLine.OrderByDescending(order => order.day).First();
         var ending = completed.Contains(final.id) ? endings[0] : endings[1];
         yield return (
             "Общий сюжет",
             ending.epilogue,
-            commonStage.Count(order => completed.Contains(order.id)),
-            commonStage.Count());
+            commonLine.Count(order => completed.Contains(order.id)),
+            commonLine.Count());
 
         foreach (var selected in ChooseEndingStages(completed))
         {
@@ -66,12 +66,12 @@ internal sealed class CampaignOrders
             // epilogue.
             var shown = playedByStage[selected.stage].FirstOrDefault() ?? selected;
             var city = shown.destination.city;
-            var cityStage = storyByLine[city];
+            var cityLine = storyByLine[city];
             yield return (
                 city,
                 shown.epilogue,
-                cityStage.Count(order => completed.Contains(order.id)),
-                cityStage.Count());
+                cityLine.Count(order => completed.Contains(order.id)),
+                cityLine.Count());
         }
     }
 

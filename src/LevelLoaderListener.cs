@@ -21,7 +21,7 @@ public class LevelLoaderListener : MonoBehaviour
         // editor state.
         if (LevelLoader.Instance == null)
             return;
-        LevelLoader.Instance.SceneIsOn += SceneIsOn;
+        LevelLoader.Instance.SceneIsOn += OnSceneIsOn;
         LevelLoader.Instance.SceneIsOff += OnSceneIsOff;
     }
 
@@ -30,7 +30,7 @@ public class LevelLoaderListener : MonoBehaviour
         if (LevelLoader.Instance == null)
             return;
 
-        LevelLoader.Instance.SceneIsOn -= SceneIsOn;
+        LevelLoader.Instance.SceneIsOn -= OnSceneIsOn;
         LevelLoader.Instance.SceneIsOff -= OnSceneIsOff;
     }
 
@@ -43,7 +43,7 @@ public class LevelLoaderListener : MonoBehaviour
             obj.SetActive(false);
         }
     }
-    void SceneIsOn(string sceneName)
+    void OnSceneIsOn(string sceneName)
     {
         Debug.Log(sceneName);
         if (!sceneName.Equals(_sceneName))

@@ -129,13 +129,13 @@ public sealed class RoverCargoBed : MonoBehaviour
             item.Type == ItemType.ParallelogramCargo ? UprightBlock : Quaternion.identity;
 
         var scale = body.transform.lossyScale;
-        var size = Vector3.Scale(bounds.extents, scale);
+        var extents = Vector3.Scale(bounds.extents, scale);
         var orientation = Quaternion.Inverse(rotation) * Vector3.up;
         // Half extent along world up after rotation; for an upright block this picks the extent of
         // whichever local axis now points up.
-        var halfHeight = Mathf.Abs(orientation.x) * size.x +
-            Mathf.Abs(orientation.y) * size.y +
-            Mathf.Abs(orientation.z) * size.z;
+        var halfHeight = Mathf.Abs(orientation.x) * extents.x +
+            Mathf.Abs(orientation.y) * extents.y +
+            Mathf.Abs(orientation.z) * extents.z;
         var localCenter = rotation * Vector3.Scale(bounds.center, scale);
         // Lifts the piece so its bottom sits Clearance above the slot, compensating for an
         // off-centre pivot.

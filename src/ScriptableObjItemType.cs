@@ -11,7 +11,7 @@ public class ScriptableObjItemType : ScriptableObject
    /// </summary>
    public List<ItemConfig> _allItems = new();
 
-    public ItemConfig GetItem(ItemType Type) => _allItems.Where(item => item.Type == Type).FirstOrDefault();
+    public ItemConfig GetItem(ItemType type) => _allItems.Where(item => item.Type == type).FirstOrDefault();
 }
 
 [Serializable]
